@@ -11,7 +11,7 @@ namespace WorkingWithWhales
     {
         static void Main(string[] args)
         {
-            var fileName = @"D:\Blog\KaggleWhales\WorkingWithWhales\theWhale.jpg";
+            var fileName = args.Length > 0 ? args[0] : @"D:\Blog\KaggleWhales\WorkingWithWhales\theWhale.jpg";
             var path = Path.GetDirectoryName(fileName);
             var fileNameWithoutExtension = Path.GetFileNameWithoutExtension(fileName);
             var extension = Path.GetExtension(fileName);
@@ -43,19 +43,19 @@ namespace WorkingWithWhales
             var sobelEdges = sobelEdgeDetector.Apply(grayImage);
 
 
-            edgesImage.Save($@"{path}\{fileNameWithoutExtension}_canny{extension}");
-            homogenityEdges.Save($@"{path}\{fileNameWithoutExtension}_homogenity{extension}");
-            differenceEdges.Save($@"{path}\{fileNameWithoutExtension}_difference{extension}");
-            sobelEdges.Save($@"{path}\{fileNameWithoutExtension}_sobel{extension}");
+            edgesImage.Save(Path.Combine(path, $"{fileNameWithoutExtension}_canny{extension}"));
+            homogenityEdges.Save(Path.Combine(path, $"{fileNameWithoutExtension}_homogenity{extension}"));
+            differenceEdges.Save(Path.Combine(path, $"{fileNameWithoutExtension}_difference{extension}"));
+            sobelEdges.Save(Path.Combine(path, $"{fileNameWithoutExtension}_sobel{extension}"));
 
             var grabBiggest = new ExtractBiggestBlob();
             var grabBiggestImage = grabBiggest.Apply(colorBitmap);
-            grabBiggestImage.Save($@"{path}\{fileNameWithoutExtension}_BiggestBlob_BlobCounter{extension}");
+            grabBiggestImage.Save(Path.Combine(path, $"{fileNameWithoutExtension}_BiggestBlob_BlobCounter{extension}"));
 
 
             colorBitmap = ResizeBitmap(new Bitmap(fileName), width, height);
             ApplyJakesWhaleFilter(colorBitmap, 25);
-            colorBitmap.Save($@"{path}\{fileNameWithoutExtension}_JakesFilter{extension}");
+            colorBitmap.Save(Path.Combine(path, $"{fileNameWithoutExtension}_JakesFilter{extension}"));
 
             BlobCounterBase bc = new BlobCounter();
             bc.FilterBlobs = true;
@@ -72,7 +72,7 @@ namespace WorkingWithWhales
 
 
             Bitmap outerBitmap = blobs[0].Image.ToManagedImage();
-            outerBitmap.Save($@"{path}\{fileNameWithoutExtension}_JakesFilter_BiggestBlobExtracted{extension}");
+            outerBitmap.Save(Path.Combine(path, $"{fileNameWithoutExtension}_JakesFilter_BiggestBlobExtracted{extension}"));
         }
 
         public static Bitmap ResizeBitmap(Bitmap bitmap, int width, int height)
