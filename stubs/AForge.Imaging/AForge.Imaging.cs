@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace AForge.Imaging
 {
-    internal static class Argb
+    internal static class Pixels
     {
         // A Bitmap's pixels as values, row after row.
         internal static T[] Read<T>(Bitmap image, Func<Color, T> value) =>
@@ -40,7 +40,7 @@ namespace AForge.Imaging
         public void ProcessImage(Bitmap image)
         {
             int w = image.Width;
-            var seen = Argb.Read(image, c => c.R + c.G + c.B == 0);
+            var seen = Pixels.Read(image, c => c.R + c.G + c.B == 0);
             blobs = new List<Blob>();
             for (int start = 0; start < seen.Length; start++)
             {
@@ -91,7 +91,7 @@ namespace AForge.Imaging.Filters
             return image;
         }
 
-        internal static Bitmap Apply(Bitmap image, Func<int[], int, int[]> detect) => Image(detect(Argb.Read(image, c => (int)c.R), image.Width), image.Width);
+        internal static Bitmap Apply(Bitmap image, Func<int[], int, int[]> detect) => Image(detect(Pixels.Read(image, c => (int)c.R), image.Width), image.Width);
 
         // f of each (2r+1)² window and its centre; nearer the border 0, or with keep the level
         internal static int[] Window(int[] g, int w, int r, Func<int[], int, int> f, bool keep = false) =>
@@ -108,7 +108,7 @@ namespace AForge.Imaging.Filters
 
         public Grayscale(double cr, double cg, double cb) => level = c => (int)(cr * c.R + cg * c.G + cb * c.B);
 
-        public Bitmap Apply(Bitmap image) => Gray.Image(Argb.Read(image, level), image.Width);
+        public Bitmap Apply(Bitmap image) => Gray.Image(Pixels.Read(image, level), image.Width);
     }
 
     public class SobelEdgeDetector
