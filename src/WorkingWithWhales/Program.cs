@@ -97,7 +97,7 @@ namespace WorkingWithWhales
             var blueValues = new byte[bitmap.Width];
             for (int x = 0; x < bitmap.Width; x++)
             {
-                blueValues[x] = ptr[2];
+                blueValues[x] = ptr[0];
                 ptr += 4;
             }
 
@@ -113,9 +113,9 @@ namespace WorkingWithWhales
             {
                 for (int x = 0; x < bitmap.Width; x++)
                 {
-                    byte red = ptr[0];
+                    byte red = ptr[2];
                     byte green = ptr[1];
-                    byte blue = ptr[2];
+                    byte blue = ptr[0];
                     byte alpha = ptr[3];
 
                     if (blue >= minRange && blue <= maxRange)

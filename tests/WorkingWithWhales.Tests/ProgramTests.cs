@@ -42,7 +42,7 @@ namespace WorkingWithWhales.Tests
             Assert.Equal(7, Program.getMode(new byte[] { 0, 0, 7, 3 }));
             Assert.Equal(0, Program.getMode(new byte[] { 0, 0 }));
 
-            Color sea = Color.FromArgb(40, 90, 160), near = Color.FromArgb(60, 110, 180), far = Color.FromArgb(70, 120, 190);
+            Color sea = Color.FromArgb(40, 90, 160), near = Color.FromArgb(90, 110, 180), far = Color.FromArgb(40, 120, 190);
             var colors = new[] { far, sea, sea, near, far, sea };
             var bitmap = new Bitmap(3, 2);
             for (int i = 0; i < 6; i++) bitmap.SetPixel(i % 3, i / 3, colors[i]);
