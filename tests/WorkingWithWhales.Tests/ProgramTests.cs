@@ -45,9 +45,9 @@ namespace WorkingWithWhales.Tests
             Color sea = Color.FromArgb(40, 90, 160), near = Color.FromArgb(90, 110, 180), far = Color.FromArgb(40, 120, 190);
             var colors = new[] { far, sea, sea, near, far, sea };
             var bitmap = new Bitmap(3, 2);
-            for (int i = 0; i < 6; i++) bitmap.SetPixel(i % 3, i / 3, colors[i]);
+            for (int i = 0; i < colors.Length; i++) bitmap.SetPixel(i % 3, i / 3, colors[i]);
             Program.ApplyJakesWhaleFilter(bitmap, 25);
-            for (int i = 0; i < 6; i++) Assert.Equal(colors[i] == far ? far.ToArgb() : 0, bitmap.GetPixel(i % 3, i / 3).ToArgb());
+            for (int i = 0; i < colors.Length; i++) Assert.Equal(colors[i] == far ? far.ToArgb() : 0, bitmap.GetPixel(i % 3, i / 3).ToArgb());
         }
     }
 }
